@@ -66,9 +66,9 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 							// ignored. A parameter without a value is stored with an empty list,
 							// so looking up a flag gives non-null.
 							this.parameters.Add(currentParameter, values);
-							values = new ArrayList();
 						}
 
+						values = new ArrayList();
 						currentParameter = parts[1];
 						continue;
 
@@ -88,9 +88,9 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 					if (currentParameter != null && !this.parameters.ContainsKey(currentParameter))
 					{
 						this.parameters.Add(currentParameter, values);
-						values = new ArrayList();
 					}
 
+					values = new ArrayList();
 					currentParameter = parts[1];
 					parts[2] = removeQuotesRegex.Replace(parts[2], "$1");
 					values.Add(parts[2]);

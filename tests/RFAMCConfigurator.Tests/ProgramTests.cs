@@ -130,6 +130,12 @@ namespace torneTec.SetupGen.RFAMCConfigurator.Tests
 			Assert.Equal(new object[] { "C:\\dir" }, parser["cfg"].ToArray());
 			Assert.Null(parser["absent"]);
 
+			// A repeated parameter keeps its first value and hands none on to the next one.
+			parser = new CmdArgParser(new[] { "-f", "a", "-f", "b", "-cfg", "c", "-f", "d", "-g:e" });
+
+			Assert.Equal(new object[] { "a" }, parser["f"].ToArray());
+			Assert.Equal(new object[] { "c" }, parser["cfg"].ToArray());
+			Assert.Equal(new object[] { "e" }, parser["g"].ToArray());
 		}
 	}
 }

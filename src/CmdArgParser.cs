@@ -23,7 +23,8 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 		{
 			this.parameters = new Hashtable();
 			// Splits off a leading -, -- or / and the first = or :. The count of 3 keeps later
-			// separators in the value, so -cfg:C:\dir gives "", "cfg", "C:\dir".
+			// separators in the value, so -cfg:C:\dir gives "", "cfg", "C:\dir". An argument
+			// without a leading -, -- or / is not split, so a value such as C:\dir stays whole.
 			Regex splitRegex = new Regex(@"^-{1,2}|^/|=|:", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 			// Strips at most one leading and one trailing quote, so 'a b' becomes a b.
 			Regex removeQuotesRegex = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -41,7 +42,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 			foreach (string txt in arguments)
 			{
 				// Look for new parameters (-,/ or --) and a possible enclosed value (=,:)
-				parts = splitRegex.Split(txt, 3);
+				parts = (txt.StartsWith("-") || txt.StartsWith("/")) ? splitRegex.Split(txt, 3) : new string[] { txt };
 
 				switch (parts.Length)
 				{

@@ -16,8 +16,8 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 
 		/// <summary>
 		/// Exit codes are 1 for a missing cfg, 2 for a missing f, 3 for an empty f, 4 for a missing
-		/// config file in delete mode and 5 for an empty one in delete mode. Otherwise the code
-		/// stays 0.
+		/// config file in delete mode, 5 for an empty one in delete mode and 6 for an error that
+		/// is caught and logged. Otherwise the code stays 0.
 		/// </summary>
 		public static void Main(string[] args) 
 		{	
@@ -51,9 +51,8 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 					return;
 				}
 
-				// A parameter given without a value has an empty list, so [0] throws
-				// ArgumentOutOfRangeException, which the ArgumentException handler below logs.
-				if ((arguments["cfg"]==null) || (arguments["cfg"][0]==null))
+				// A parameter given without a value has an empty list.
+				if ((arguments["cfg"]==null) || (arguments["cfg"].Count == 0) || (arguments["cfg"][0]==null))
 				{
 					Program.Usage();
 					Program.LogError("Missing or incorrect parameter cfg.");
@@ -61,7 +60,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 					return;
 				}
 
-				if ((arguments["f"] == null) || (arguments["f"][0] == null))
+				if ((arguments["f"] == null) || (arguments["f"].Count == 0) || (arguments["f"][0] == null))
 				{
 					Program.Usage();
 					Program.LogError("Missing or incorrect parameter f.");
@@ -145,6 +144,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 				}
 
 				Program.LogError(ioException.Message);
+				Environment.ExitCode = 6;
 			}
 		
 			catch (ArgumentException argException)
@@ -157,6 +157,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 				}
 
 				Program.LogError(argException.Message);
+				Environment.ExitCode = 6;
 			}
 	
 			catch (System.Security.SecurityException securityException)
@@ -169,6 +170,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 				}
 
 				Program.LogError(securityException.Message);
+				Environment.ExitCode = 6;
 			}
 
 			catch (UnauthorizedAccessException accessException)
@@ -181,6 +183,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 				}
 
 				Program.LogError(accessException.Message);
+				Environment.ExitCode = 6;
 			}
 	
 			catch (NullReferenceException nullRefExc)
@@ -193,6 +196,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 				}
 
 				Program.LogError(nullRefExc.Message);
+				Environment.ExitCode = 6;
 			}
 
 			Program.LogError("Finished");
@@ -227,9 +231,8 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 		{
 			if (File.Exists(configFile))
 			{
-				// Case-insensitive prefix match: an existing line "foo.dll" counts as an entry for
-				// "foo", so "foo" is not added.
-				bool alreadyInBaseList = File.ReadLines(configFile, Encoding.Unicode).Any(line => line.StartsWith(fileName, true, CultureInfo.CurrentCulture));
+				// Case-insensitive match of the whole line: "FOO.dll" counts as an entry for "foo.dll".
+				bool alreadyInBaseList = File.ReadLines(configFile, Encoding.Unicode).Any(line => string.Compare(line, fileName, true, CultureInfo.CurrentCulture) == 0);
 
 				if (alreadyInBaseList)
 				{
@@ -269,9 +272,9 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 
             string[] lines = File.ReadAllLines(configFile, Encoding.Unicode);
             
-            // Same prefix rule as insertion: removing "foo" also drops "foo.dll" and "FOO.txt".
+            // Same rule as insertion: removing "foo.dll" drops "FOO.dll" but keeps "foo.dll.bak".
             List<string> list = (from l in lines
-                                 where !(l.StartsWith(fileName, true, CultureInfo.CurrentCulture))
+                                 where !(string.Compare(l, fileName, true, CultureInfo.CurrentCulture) == 0)
                                  select l).ToList();
             File.WriteAllLines(tempFile, list, Encoding.Unicode);
 

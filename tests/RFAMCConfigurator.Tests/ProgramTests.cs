@@ -66,23 +66,24 @@ namespace torneTec.SetupGen.RFAMCConfigurator.Tests
 		{
 			Assert.Equal(0, this.Run("-cfg:" + this.directory, "-f:a.dll"));
 			Assert.Equal(0, this.Run("-cfg:" + this.directory, "-f:b.dll"));
-			Assert.Equal(0, this.Run("-cfg:" + this.directory, "-f:A"));
+			Assert.Equal(0, this.Run("-cfg:" + this.directory, "-f:A.DLL"));
+			Assert.Equal(0, this.Run("-cfg:" + this.directory, "-f:a"));
 
-			string expected = "\uFEFFa.dll" + Environment.NewLine + "b.dll" + Environment.NewLine;
+			string expected = "\uFEFFa.dll" + Environment.NewLine + "b.dll" + Environment.NewLine + "a" + Environment.NewLine;
 			Assert.Equal(expected, Encoding.Unicode.GetString(File.ReadAllBytes(this.ConfigFile)));
 		}
 
 		[Fact]
-		public void DeleteRemovesEveryLineStartingWithTheName()
+		public void DeleteRemovesEveryLineEqualToTheName()
 		{
 			Directory.CreateDirectory(this.directory);
-			File.WriteAllLines(this.ConfigFile, new[] { "a.dll", "b.dll", "A.txt", "c.dll" }, Encoding.Unicode);
+			File.WriteAllLines(this.ConfigFile, new[] { "a.dll", "b.dll", "A.DLL", "a.dll.bak" }, Encoding.Unicode);
 
-			Assert.Equal(0, this.Run("-del", "-cfg:" + this.directory, "-f:a"));
-			Assert.Equal(new[] { "b.dll", "c.dll" }, File.ReadAllLines(this.ConfigFile, Encoding.Unicode));
+			Assert.Equal(0, this.Run("-del", "-cfg:" + this.directory, "-f:a.dll"));
+			Assert.Equal(new[] { "b.dll", "a.dll.bak" }, File.ReadAllLines(this.ConfigFile, Encoding.Unicode));
 
-			Assert.Equal(0, this.Run("-r", "-cfg:" + this.directory, "-f:B"));
-			Assert.Equal(new[] { "c.dll" }, File.ReadAllLines(this.ConfigFile, Encoding.Unicode));
+			Assert.Equal(0, this.Run("-r", "-cfg:" + this.directory, "-f:B.dll"));
+			Assert.Equal(new[] { "a.dll.bak" }, File.ReadAllLines(this.ConfigFile, Encoding.Unicode));
 		}
 
 		[Fact]
@@ -99,6 +100,12 @@ namespace torneTec.SetupGen.RFAMCConfigurator.Tests
 			Directory.CreateDirectory(this.directory);
 			File.WriteAllText(this.ConfigFile, string.Empty);
 			Assert.Equal(5, this.Run("-r", cfg, "-f:a.dll"));
+
+			// A failed read or write is reported, not shown as success.
+			using (new FileStream(this.ConfigFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			{
+				Assert.Equal(6, this.Run(cfg, "-f:a.dll"));
+			}
 		}
 
 		[Fact]
@@ -120,13 +127,14 @@ namespace torneTec.SetupGen.RFAMCConfigurator.Tests
 		[Fact]
 		public void ParserReadsTheDescribedForms()
 		{
-			CmdArgParser parser = new CmdArgParser(new[] { "-p", "v", "-q:v 2", "/r=\"multi word\"", "--flag", "-s", "'quoted'", "-cfg:C:\\dir", "dropped" });
+			CmdArgParser parser = new CmdArgParser(new[] { "-p", "v", "-q:v 2", "/r=\"multi word\"", "--flag", "-s", "'quoted'", "-d", "D:\\dir", "-cfg:C:\\dir", "dropped" });
 
 			Assert.Equal(new object[] { "v" }, parser["p"].ToArray());
 			Assert.Equal(new object[] { "v 2" }, parser["q"].ToArray());
 			Assert.Equal(new object[] { "multi word" }, parser["r"].ToArray());
 			Assert.Empty(parser["flag"]);
 			Assert.Equal(new object[] { "quoted" }, parser["s"].ToArray());
+			Assert.Equal(new object[] { "D:\\dir" }, parser["d"].ToArray());
 			Assert.Equal(new object[] { "C:\\dir" }, parser["cfg"].ToArray());
 			Assert.Null(parser["absent"]);
 

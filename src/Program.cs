@@ -218,11 +218,9 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 
 		private static string ConstructConfigFileName(string configDirectory)                       
 		{
-            string path = configDirectory;
-
             // Removes embedded line breaks from the directory argument before the file name is
             // appended.
-            path = path.Replace(Environment.NewLine, string.Empty);
+            string path = configDirectory.Replace(Environment.NewLine, string.Empty);
 
             return Path.Combine(path, "RFAMCCFG.dat");
 		}
@@ -300,7 +298,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 
 		private static void LogFileVersion()
 		{
-			Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+			Assembly asm = Assembly.GetExecutingAssembly();
 			// Reads the file version resource of the running executable, not the assembly version.
 			FileVersionInfo fVersionInfo = FileVersionInfo.GetVersionInfo(asm.Location);
 			FileInfo fInfo = new FileInfo(asm.Location);

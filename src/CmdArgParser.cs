@@ -38,7 +38,7 @@ namespace torneTec.SetupGen.RFAMCConfigurator
 			// Examples: 
 			// -param1 value1  
 			// -param2:value 2
-			// pararm3="Multiword value" param4
+			// param3="Multiword value" param4
 			foreach (string txt in arguments)
 			{
 				// Look for new parameters (-,/ or --) and a possible enclosed value (=,:)
